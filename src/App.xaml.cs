@@ -22,6 +22,11 @@ namespace FeaturedWallpaper
         /// reads it. It stays null until the download succeeds.
         /// </summary>
         public JObject jRoot { get; set; }
+        /// <summary>
+        /// The wallpaper server's base address, which MainPage, Main, Cate and BigPic read. It
+        /// comes from the FW_SERVER environment variable.
+        /// </summary>
+        public string urlPre { get; set; }
         
 
         /// <summary>
@@ -37,6 +42,7 @@ namespace FeaturedWallpaper
         {
             // The index starts as not loaded, so the first MainPage load always fetches it.
             isLoad = false;
+            urlPre = System.Environment.GetEnvironmentVariable("FW_SERVER") ?? "http://203.0.113.10/orion/";
             // 全局的未捕获异常处理程序。
             UnhandledException += Application_UnhandledException;
 

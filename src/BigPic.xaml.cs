@@ -15,7 +15,7 @@ namespace FeaturedWallpaper
 {
     public partial class BigPic : PhoneApplicationPage
     {
-        string urlPre = "http://203.0.113.10/orion/";
+        string urlPre = ((App)Application.Current).urlPre;
         BitmapImage _bitMapImage = new BitmapImage();
         double initialSize;
 

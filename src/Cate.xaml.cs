@@ -16,7 +16,7 @@ namespace FeaturedWallpaper
     public partial class Cate : PhoneApplicationPage
     {
         App app = Application.Current as App;
-        string urlPre = "http://203.0.113.10/orion/";
+        string urlPre = ((App)Application.Current).urlPre;
         JObject jRoot;
         int page = 0;
         int max = 10;
@@ -58,8 +58,8 @@ namespace FeaturedWallpaper
             PageTitle.Text = (string)token.SelectToken("cateCN");
             pics = new picLoader[] { p1, p2, p3, p4 };
             // This uses integer division. With maxPic 10, maxPage is 2, so pages 0 to 2 can be
-            // reached by the next button.
-            maxPage = max / 4;//计算最大页数
+            // reached by the next button; with maxPic 8 it is 1, so no page starts below picture 1.
+            maxPage = (max - 1) / 4;//计算最大页数
 
             delegateA = new DelegateAct(loadPic);//实例委托
             // The thread only posts loadPic back through the Dispatcher, so the picLoader controls

@@ -20,7 +20,7 @@ namespace FeaturedWallpaper
         private JObject jRoot;
         private int page_new = 0;
         private List<JToken> newList;
-        private string urlPre = "http://203.0.113.10/orion/";
+        private string urlPre = ((App)Application.Current).urlPre;
         private List<JToken> cateList;
         private int currentC = 0;
         private picLoader[] pics;
@@ -201,6 +201,8 @@ namespace FeaturedWallpaper
                 // This adds 1 because row 0 of ls1 is cateList entry 1.
                 int selectCate = index + 1;
                 NavigationService.Navigate(new Uri("/Cate.xaml?cate=" + selectCate, UriKind.Relative));
+                // Clearing the selection lets the same row open its category again after Back.
+                ls1.SelectedIndex = -1;
             }
         }
 

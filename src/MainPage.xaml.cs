@@ -36,7 +36,7 @@ namespace FeaturedWallpaper
             {
                 _progressBar.Visibility = Visibility.Visible;
                 _progressBar.IsIndeterminate = true;
-                GetWebString(@"http://203.0.113.10/orion/lookforindex");
+                GetWebString(app.urlPre + "lookforindex");
             }
         }
         public void GetWebString(string url)
