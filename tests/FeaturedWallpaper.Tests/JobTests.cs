@@ -114,7 +114,9 @@ public class JobTests
     {
         Enter();
         Do("select pivot 2");
+        Until(() => Opened("rd1") && Opened("rd2") && Opened("rd3") && Opened("rd4"));
         Do("bar 2");
+        Assert.False(Opened("rd1"));
         Assert.All(Cells("rd"), uri => Assert.Matches("^" + Base + @"(abs|car|people)/\1\d\.jpg$", uri));
         Until(() => Opened("rd1") && Opened("rd2") && Opened("rd3") && Opened("rd4"));
     }
