@@ -42,9 +42,8 @@ namespace System.Windows.Controls
 
     public class ScrollViewer : ContentControl
     {
-        public double HorizontalOffset { get; private set; }
-
-        public void ScrollToHorizontalOffset(double offset) => HorizontalOffset = offset;
+        // No layout, so nothing scrolls.
+        public void ScrollToHorizontalOffset(double offset) { }
     }
 
     public class Image : FrameworkElement

@@ -54,6 +54,7 @@ public class JobTests
     T Find<T>(string name) => (T)((FrameworkElement)Page).FindName(name);
     string[] Cells(string prefix) => Enumerable.Range(1, 4).Select(i => Find<picLoader>(prefix + i).Uri).ToArray();
     bool Opened(string cell) => ((Image)Find<picLoader>(cell).FindName("img")).Visibility == Visibility.Visible;
+    bool AllOpened(string prefix) => Enumerable.Range(1, 4).All(i => Opened(prefix + i));
 
     [Fact]
     public void StartShowsTheUpdateAndTheTrimmedCategories()
@@ -114,11 +115,11 @@ public class JobTests
     {
         Enter();
         Do("select pivot 2");
-        Until(() => Opened("rd1") && Opened("rd2") && Opened("rd3") && Opened("rd4"));
+        Until(() => AllOpened("rd"));
         Do("bar 2");
         Assert.False(Opened("rd1"));
         Assert.All(Cells("rd"), uri => Assert.Matches("^" + Base + @"(abs|car|people)/\1\d\.jpg$", uri));
-        Until(() => Opened("rd1") && Opened("rd2") && Opened("rd3") && Opened("rd4"));
+        Until(() => AllOpened("rd"));
     }
 
     [Fact]
@@ -132,7 +133,7 @@ public class JobTests
         Do("bar 2");
         Do("bar 2");
         Assert.Equal(Base + "car/car1.jpg", Cells("p")[3]);
-        Until(() => Opened("p1") && Opened("p2") && Opened("p3") && Opened("p4"));
+        Until(() => AllOpened("p"));
         Do("tap p4");
         Assert.Equal(new Uri(Base + "b_car1.jpg"), ((BitmapImage)Find<Image>("image1").Source).UriSource);
     }
