@@ -27,13 +27,14 @@ namespace FeaturedWallpaper
         public BigPic()
         {
             InitializeComponent();
-            // Touch.FrameReported is application-wide, not tied to this page, so the handler is
-            // removed again when leaving or unloading the page.
-            Touch.FrameReported += new TouchFrameEventHandler(Touch_FrameReported);
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
+            // Touch.FrameReported is application-wide, not tied to this page, so the handler is
+            // added whenever the page is shown, also on resuming, and removed again when leaving
+            // or unloading the page.
+            Touch.FrameReported += new TouchFrameEventHandler(Touch_FrameReported);
             _progressBar.Visibility = Visibility.Visible;
             _progressBar.IsIndeterminate = true;
             string id = NavigationContext.QueryString["p"];
@@ -102,6 +103,9 @@ namespace FeaturedWallpaper
 
         private void ApplicationBarIconButton_Click_1(object sender, EventArgs e)
         {
+            // There is nothing to save until the full-size picture has opened.
+            if (!isLoaded)
+                return;
             MemoryStream _mStream = new System.IO.MemoryStream();
             MediaLibrary _mediaLibrary = new MediaLibrary();
             WriteableBitmap btmMap = new WriteableBitmap(_bitMapImage);

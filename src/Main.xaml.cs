@@ -48,10 +48,15 @@ namespace FeaturedWallpaper
             {
                 if (MessageBox.Show("数据获取异常，请重新重新载入", "告警", MessageBoxButton.OK) == MessageBoxResult.OK)
                 {
-                    if (NavigationService.CanGoBack)
+                    // NavigationService is set only once the page has been created, so going back
+                    // waits for the dispatcher.
+                    Dispatcher.BeginInvoke(() =>
                     {
-                        NavigationService.GoBack();
-                    }
+                        if (NavigationService.CanGoBack)
+                        {
+                            NavigationService.GoBack();
+                        }
+                    });
                 }
                 // Leaves cateList and newList null, so nothing may load pictures after this path.
                 return;

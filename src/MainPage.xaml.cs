@@ -54,6 +54,8 @@ namespace FeaturedWallpaper
                 StreamReader reader = new StreamReader(webReq.EndGetResponse(result).GetResponseStream());
 
                 string str = reader.ReadToEnd();
+                // Closing the reader closes the response stream and releases the connection.
+                reader.Close();
                 JObject jRoot = JObject.Parse(str);
                 if (jRoot != null)
                 {

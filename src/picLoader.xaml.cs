@@ -48,7 +48,13 @@ namespace FeaturedWallpaper
             if (Uri != null && Uri.Length > 1)
             {
                 // Each load creates a fresh BitmapImage, and the handlers are attached to that
-                // instance only.
+                // instance only; the previous one's are detached, so it can't change the cell.
+                if (bitmapImage != null)
+                {
+                    bitmapImage.DownloadProgress -= new EventHandler<DownloadProgressEventArgs>(img_DownloadProgress);
+                    bitmapImage.ImageFailed -= new EventHandler<ExceptionRoutedEventArgs>(img_ImageFailed);
+                    bitmapImage.ImageOpened -= new EventHandler<RoutedEventArgs>(img_ImageOpened);
+                }
                 bitmapImage = new BitmapImage();
                 img.Source = bitmapImage;
                 bitmapImage.UriSource = new System.Uri(Uri);

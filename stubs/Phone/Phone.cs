@@ -116,6 +116,22 @@ namespace Microsoft.Phone.Shell
         // The phone starts the app, and closes it when Back leaves the first page.
         public void Launch() => Launching?.Invoke(this, new LaunchingEventArgs());
         public void Close() => Closing?.Invoke(this, new ClosingEventArgs());
+
+        // The Start key sends the app to the background, leaving its page; coming back shows that page again.
+        public void Deactivate()
+        {
+            Shown.OnNavigatedFrom(new NavigationEventArgs());
+            Deactivated?.Invoke(this, new DeactivatedEventArgs());
+        }
+
+        public void Activate()
+        {
+            Activated?.Invoke(this, new ActivatedEventArgs());
+            Shown.OnNavigatedTo(new NavigationEventArgs());
+        }
+
+        static Microsoft.Phone.Controls.PhoneApplicationPage Shown =>
+            (Microsoft.Phone.Controls.PhoneApplicationPage)((ContentControl)Application.Current.RootVisual).Content;
     }
 
     public class ApplicationBar

@@ -10,6 +10,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using FeaturedWallpaper;
 using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
 using SkiaSharp;
 using Xunit;
 
@@ -75,6 +76,10 @@ public class JobTests
         Until(() => Find<TextBlock>("loadingTxt").Text == "请退出并确认网络连接后重试");
         Assert.Contains("网络连接失败!使用本程序需要一个有效的网络连接.", screen.ToString());
         Assert.Equal(Visibility.Collapsed, Find<Button>("enter").Visibility);
+        // The phone may bring the app back on Main with no index: Main says so and goes back.
+        app.RootFrame.Navigate(new Uri("/Main.xaml", UriKind.Relative));
+        Until(() => Page is MainPage);
+        Assert.Contains("数据获取异常，请重新重新载入", screen.ToString());
     }
 
     [Fact]
@@ -167,11 +172,16 @@ public class JobTests
         Assert.Equal((240, 400), (image.ActualWidth, image.ActualHeight));
         Do("pinch 0 0 100 0 0 0 150 0");
         Assert.Equal((360, 600), (image.ActualWidth, image.ActualHeight));
+        PhoneApplicationService.Current.Deactivate();
+        PhoneApplicationService.Current.Activate();
+        Until(() => Find<ProgressBar>("_progressBar").Visibility == Visibility.Collapsed);
+        Do("pinch 0 0 100 0 0 0 200 0");
+        Assert.Equal((720, 1200), (image.ActualWidth, image.ActualHeight));
         Do("back");
         Assert.IsType<Main>(Page);
         Touch.Report(new TouchPoint(TouchAction.Down, 0, 0), new TouchPoint(TouchAction.Down, 0, 100));
         Touch.Report(new TouchPoint(TouchAction.Move, 0, 0), new TouchPoint(TouchAction.Move, 0, 200));
-        Assert.Equal(360, image.ActualWidth);
+        Assert.Equal(720, image.ActualWidth);
     }
 
     [Fact]
@@ -182,6 +192,8 @@ public class JobTests
         Enter();
         Do("select pivot 1");
         Do("tap new1");
+        Do("bar 2");
+        Assert.DoesNotContain("保存成功！", screen.ToString());
         Until(() => Find<ProgressBar>("_progressBar").Visibility == Visibility.Collapsed);
         Do("bar 3");
         Do("bar 2");
