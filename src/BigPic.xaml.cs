@@ -90,8 +90,8 @@ namespace FeaturedWallpaper
 
         private double CalLength(Point point1, Point point2)
         {
-            double x = Math.Abs((double)point2.X - (double)point1.X);
-            double y = Math.Abs((double)point2.Y - (double)point1.Y);
+            double x = Math.Abs(point2.X - point1.X);
+            double y = Math.Abs(point2.Y - point1.Y);
             return Math.Sqrt(x * x + y * y);
         }
 

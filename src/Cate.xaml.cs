@@ -69,7 +69,7 @@ namespace FeaturedWallpaper
         }
         private void ThreadProc()
         {
-            ((this.Dispatcher)).BeginInvoke(this.delegateA, page); 
+            Dispatcher.BeginInvoke(this.delegateA, page);
         }
 
         private void loadPic(int page)

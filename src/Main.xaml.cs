@@ -87,7 +87,7 @@ namespace FeaturedWallpaper
             {
                 // An entry like "abc#12" yields urlPre + "abc/abc12.jpg", and pic is set to
                 // "abc12.jpg" for the BigPic page.
-                string pic = ((JToken)newPic.SelectToken("[" + i + "]")).ToString();
+                string pic = newPic.SelectToken("[" + i + "]").ToString();
                 string[] singlePic = pic.Split(split);
                 StringBuilder sb = new StringBuilder();
                 sb.Append(urlPre).Append(singlePic[0]).Append("/")

@@ -95,7 +95,7 @@ namespace FeaturedWallpaper
                 }
 
                 //异步改变UI显示
-                ((this.Dispatcher)).BeginInvoke(() =>
+                Dispatcher.BeginInvoke(() =>
                     {
                         _progressBar.IsIndeterminate = false;
                         _progressBar.Visibility = Visibility.Collapsed;
@@ -110,7 +110,7 @@ namespace FeaturedWallpaper
             catch (Exception ex)
             {
                 Console.WriteLine("Exception caught:{0}", ex);
-                ((this.Dispatcher)).BeginInvoke(() =>
+                Dispatcher.BeginInvoke(() =>
                     {
                         _progressBar.IsIndeterminate = false;
                         _progressBar.Visibility = Visibility.Collapsed;
