@@ -114,8 +114,7 @@ namespace FeaturedWallpaper
             btmMap.SaveJpeg(_mStream, btmMap.PixelWidth, btmMap.PixelHeight, 0, 100);
             // The stream must be rewound to the start before the media library reads it.
             _mStream.Seek(0, SeekOrigin.Begin);
-            _mStream.Seek(0, SeekOrigin.Current);
-            _mediaLibrary.SavePicture("FW_" + DateTime.Now.Millisecond + ".jpg", _mStream);;
+            _mediaLibrary.SavePicture("FW_" + DateTime.Now.Millisecond + ".jpg", _mStream);
             _mStream.Close();
             MessageBox.Show("保存成功！",string.Empty,MessageBoxButton.OK);
         }

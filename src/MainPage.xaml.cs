@@ -72,7 +72,6 @@ namespace FeaturedWallpaper
                         //删除不符合size的图片
                         List<JToken> jPics = app.jRoot.SelectToken("index[0].pics").ToList();
                         char[] c = { '#' };
-                        int q = 0;
                         foreach (JToken jPic in jPics)
                         {
                             string pic = (string)jPic.SelectToken("[0]");
@@ -83,7 +82,6 @@ namespace FeaturedWallpaper
                             {
                                 jPic.Remove();
                             }
-                            q++;
                         }
                     }
 

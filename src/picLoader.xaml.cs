@@ -76,7 +76,7 @@ namespace FeaturedWallpaper
 
         private void img_ImageFailed(object sender, ExceptionRoutedEventArgs e)
         {
-            TxtLoading.Text = string.Format("加载失败");
+            TxtLoading.Text = "加载失败";
         }
 
         private void img_DownloadProgress(object sender, DownloadProgressEventArgs e)
