@@ -25,7 +25,7 @@ namespace FeaturedWallpaper
 
         string cateName = "abs";
         delegate void DelegateAct(int i);
-        DelegateAct delegateA;
+        DelegateAct loadPicDelegate;
 
         public Cate()
         {
@@ -61,7 +61,7 @@ namespace FeaturedWallpaper
             // reached by the next button; with maxPic 8 it is 1, so no page starts below picture 1.
             maxPage = (max - 1) / 4;//计算最大页数
 
-            delegateA = new DelegateAct(loadPic);//实例委托
+            loadPicDelegate = new DelegateAct(loadPic);//实例委托
             // The thread only posts loadPic back through the Dispatcher, so the picLoader controls
             // are still updated on the UI thread.
             Thread thread = new Thread(ThreadProc);
@@ -69,7 +69,7 @@ namespace FeaturedWallpaper
         }
         private void ThreadProc()
         {
-            Dispatcher.BeginInvoke(this.delegateA, page);
+            Dispatcher.BeginInvoke(this.loadPicDelegate, page);
         }
 
         private void loadPic(int page)
